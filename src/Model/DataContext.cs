@@ -360,7 +360,7 @@ namespace MelmeVex.Model
                         // Expects ID_Name_Type_Date., e.g. "42_Doe_3D_20140312.jpg" gives the name
                         // Doe; the lazy groups mean a name containing '_' is cut at the first
                         // underscore after it.
-                        Match match = Regex.Match(dragAndDropImageFile.Name, "(?<PatientID>.*?)_(?<PatientName>.*?)_(?<ImageType>[A-Za-z]*?)_(?<ImageDateTime>[0-9]{8,14}?)\\.");
+                        Match match = Regex.Match(dragAndDropImageFile.Name, "(?<PatientID>.*?)_(?<PatientName>.*?)_(?<ImageType>[A-Za-z0-9]*?)_(?<ImageDateTime>[0-9]{8,14}?)\\.");
                         if (match.Success)
                         {
                             patient.Name = match.Groups["PatientName"].Value;
