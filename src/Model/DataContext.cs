@@ -156,9 +156,10 @@ namespace MelmeVex.Model
             {
                 foreach (PatientImage patientImage in patient.Images)
                 {
-                    patientImageDirectoryInfo = new DirectoryInfo(patientImage.AbsolutePath);
-                    if (patientImageDirectoryInfo.Exists)
+                    // A session loaded from the catalogue whose folder is gone has no path.
+                    if (Directory.Exists(patientImage.AbsolutePath))
                     {
+                        patientImageDirectoryInfo = new DirectoryInfo(patientImage.AbsolutePath);
                         HandleAdFolders(patientImageDirectoryInfo, true);
                     }
                 }

@@ -13,7 +13,6 @@ namespace DevExpress.XtraEditors
         {
             SetStyle(ControlStyles.Selectable | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint
                 | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
-            TabStop = true;
         }
 
         public Image Image
