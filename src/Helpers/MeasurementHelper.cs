@@ -185,9 +185,11 @@ namespace MelmeVex.Helpers
             actualImageSize = GetActualImageSize();
             actualImageStartPoint = GetActualImageStartPoint(actualImageSize);
 
-            // Relative points from the old image mean nothing on the new one, so every measurement
-            // is discarded.
+            // Relative points from the old image mean nothing on the new one, so every measurement,
+            // including the one in progress, is discarded.
             measurements.Clear();
+            measurement = null;
+            Control.Invalidate();
         }
 
         private void OnMouseDown(object sender, MouseEventArgs e)
@@ -352,14 +354,14 @@ namespace MelmeVex.Helpers
                     textRectangle.Location = new Point(previousPoint.X - textRectangle.Width - 5, previousPoint.Y - textRectangle.Height - 5);
                 }
 
-                // The label is nudged by one label size back inside the control or clip edges. It
-                // can still overflow when the label is bigger than the area.
+                // The label is nudged by one label size back inside the control edges. It can still
+                // overflow when the label is bigger than the control.
                 if (textRectangle.Left <= 0)
                 {
                     textRectangle.X += textRectangle.Width;
                 }
 
-                if (textRectangle.Right > e.ClipRectangle.Right)
+                if (textRectangle.Right > Control.ClientRectangle.Right)
                 {
                     textRectangle.X -= textRectangle.Width;
                 }
@@ -369,7 +371,7 @@ namespace MelmeVex.Helpers
                     textRectangle.Y += textRectangle.Height;
                 }
 
-                if (textRectangle.Bottom > e.ClipRectangle.Bottom)
+                if (textRectangle.Bottom > Control.ClientRectangle.Bottom)
                 {
                     textRectangle.Y -= textRectangle.Height;
                 }
@@ -377,6 +379,10 @@ namespace MelmeVex.Helpers
                 e.Graphics.DrawRectangle(helperPen, textRectangle);
                 e.Graphics.DrawString(totalLength, Control.Font, brush, textRectangle);
             }
+
+            pen.Dispose();
+            helperPen.Dispose();
+            brush.Dispose();
         }
 
         /// <summary>

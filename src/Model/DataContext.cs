@@ -268,10 +268,10 @@ namespace MelmeVex.Model
 
             foreach (PatientImage patientImageInList in patient.Images)
             {
-                // StartsWith, because a stored RelativePath may include an image subfolder, e.g.
-                // "20140312\Sub". A folder name that is a prefix of another, like "20140312" and
-                // "20140312_2D", can match the wrong entry.
-                if (patientImageInList.RelativePath.StartsWith(patientImageDirectoryInfo.Name))
+                // The folder name itself, or followed by a separator, because a stored RelativePath
+                // may include an image subfolder, e.g. "20140312\Sub"; "20140312_2D" does not match
+                // the folder "20140312".
+                if (patientImageInList.RelativePath == patientImageDirectoryInfo.Name || patientImageInList.RelativePath.StartsWith(patientImageDirectoryInfo.Name + Path.DirectorySeparatorChar))
                 {
                     patientImage = patientImageInList;
                     break;

@@ -33,6 +33,11 @@ namespace MelmeVex.Tests
                 Assert.Equal(new[] { "2D", "3D" }, sessions.Select(i => i.Type));
                 Assert.Equal("20140312_2D", sessions[0].RelativePath);
                 Assert.Equal("Smith", dataContext.Patients.Single(p => p.Id == "P002").Name);
+
+                // A new session folder whose name is the start of a catalogued one is a session of its own.
+                Directory.CreateDirectory("Patients/P001/20140312");
+                dataContext.Refresh();
+                Assert.Equal(new[] { "20140312", "20140312_2D", "20140401093000" }, doe.Images.Select(i => i.RelativePath).OrderBy(p => p));
             }
         }
 
