@@ -424,9 +424,9 @@ namespace MelmeVex.Helpers
         /// </summary>
         private Point GetActualImageStartPoint(Size actualImageSize)
         {
-            int x = (Control.ClientRectangle.Height - actualImageSize.Height) / 2;
-            int y = (Control.ClientRectangle.Width - actualImageSize.Width) / 2;
-            return new Point(y, x);
+            int y = (Control.ClientRectangle.Height - actualImageSize.Height) / 2;
+            int x = (Control.ClientRectangle.Width - actualImageSize.Width) / 2;
+            return new Point(x, y);
         }
 
         /// <summary>
