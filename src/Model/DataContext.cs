@@ -178,7 +178,7 @@ namespace MelmeVex.Model
             {
                 Directory.CreateDirectory(i3dxFolder);
             }
-            Microsoft.VisualBasic.Devices.Computer c = new Microsoft.VisualBasic.Devices.Computer();
+            Microsoft.VisualBasic.Devices.Computer computer = new Microsoft.VisualBasic.Devices.Computer();
             string destinationDirectoryName;
             foreach (DirectoryInfo adDirectoryInfo in directoryInfo.GetDirectories())
             {
@@ -189,11 +189,11 @@ namespace MelmeVex.Model
                         destinationDirectoryName = Path.Combine(i3dxFolder, adDirectoryInfo.Name);
                         if (deleteOriginal)
                         {
-                            c.FileSystem.MoveDirectory(adDirectoryInfo.FullName, destinationDirectoryName, true);
+                            computer.FileSystem.MoveDirectory(adDirectoryInfo.FullName, destinationDirectoryName, true);
                         }
                         else
                         {
-                            c.FileSystem.CopyDirectory(adDirectoryInfo.FullName, destinationDirectoryName, true);
+                            computer.FileSystem.CopyDirectory(adDirectoryInfo.FullName, destinationDirectoryName, true);
                         }
                     }
                     catch (Exception ex)
